@@ -5,6 +5,13 @@ using System.Runtime.Serialization.Formatters.Binary;
 
 namespace Texture_Impact
 {
+    public enum LayerType
+    {
+        Image,
+        Fill,
+        Text
+    }
+
     [Serializable]
     public class LayerSaveData
     {
