@@ -60,7 +60,7 @@ namespace Texture_Impact
 
         private void Button_Click_1(object sender, RoutedEventArgs e)
         {
-            (System.Windows.Application.Current.Windows[2] as MainWindow).replace(bmp, fn, this);
+            (System.Windows.Application.Current.Windows[1] as MainWindow).replace(bmp, fn, this);
 
             if(zw)
             {
