@@ -944,7 +944,7 @@ namespace Texture_Impact
 
             rtb.Render(dv);
 
-            PngBitmapEncoder bitmapEncoder = new PngBitmapEncoder();
+            BitmapEncoder bitmapEncoder = Path.GetExtension(destination) == ".jpg" ? (BitmapEncoder)new JpegBitmapEncoder() : new PngBitmapEncoder();
             bitmapEncoder.Frames.Add(BitmapFrame.Create(rtb));
 
             using (var fileStream = new FileStream(destination, FileMode.Create))
