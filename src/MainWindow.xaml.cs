@@ -797,6 +797,7 @@ namespace Texture_Impact
                         lsd.opacity = (images[len - i] as Image).Opacity;
                         lsd.posX = (images[len - i] as Image).Margin.Left;
                         lsd.posY = (images[len - i] as Image).Margin.Top;
+                        lsd.blur = ((images[len - i] as Image).BitmapEffect as BlurBitmapEffect)?.Radius ?? 0;
                         saveData.Add(lsd);
                     }
                     else
@@ -814,6 +815,7 @@ namespace Texture_Impact
                             lsd.opacity = (images[len - i] as Image).Opacity;
                             lsd.posX = (images[len - i] as Image).Margin.Left;
                             lsd.posY = (images[len - i] as Image).Margin.Top;
+                            lsd.blur = ((images[len - i] as Image).BitmapEffect as BlurBitmapEffect)?.Radius ?? 0;
                             saveData.Add(lsd);
                         }
                         if (images[len - i].GetType() == typeof(Label))
@@ -858,6 +860,8 @@ namespace Texture_Impact
                         ((images[edit_index] as Image).RenderTransform as ScaleTransform).ScaleY = item.sizeY;
                         (images[edit_index] as Image).Margin = new Thickness(item.posX, item.posY, -item.posX, -item.posY);
                         (images[edit_index] as Image).Opacity = item.opacity;
+                        if (item.blur > 0)
+                            (images[edit_index] as Image).BitmapEffect = new BlurBitmapEffect() { Radius = item.blur };
                     }
                     if (item.type == LayerType.Fill)
                     {
@@ -866,6 +870,8 @@ namespace Texture_Impact
                         ((images[edit_index] as Image).RenderTransform as ScaleTransform).ScaleY = item.sizeY;
                         (images[edit_index] as Image).Margin = new Thickness(item.posX, item.posY, -item.posX, -item.posY);
                         (images[edit_index] as Image).Opacity = item.opacity;
+                        if (item.blur > 0)
+                            (images[edit_index] as Image).BitmapEffect = new BlurBitmapEffect() { Radius = item.blur };
                     }
                     if (item.type == LayerType.Text)
                     {
