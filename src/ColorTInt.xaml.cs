@@ -34,6 +34,7 @@ namespace Texture_Impact
             if (_fn != "")
                 fn = _fn;
 
+            bmp?.Dispose();
             bmp = new System.Drawing.Bitmap(fn);
 
             for (int x = 0; x < bmp.Width; x++)

@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Windows;
+
+using System.Runtime.Serialization;
 
 using System.Runtime.Serialization.Formatters.Binary;
 
@@ -31,5 +34,17 @@ namespace Texture_Impact
         public byte G;
         public byte B;
         public double opacity;
+    }
+
+    // Project files are read back only as the types that the program writes into them
+    public class ProjectFileBinder : SerializationBinder
+    {
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            foreach (Type t in new[] { typeof(ProjectInfo), typeof(List<LayerSaveData>), typeof(LayerSaveData), typeof(LayerType) })
+                if (t.FullName == typeName)
+                    return t;
+            throw new SerializationException("Unexpected type in project file: " + typeName);
+        }
     }
 }

@@ -154,11 +154,13 @@ namespace Texture_Impact
 
             try
             {
-                image_.Source = BitmapToImageSource(new Bitmap(path));
+                using (Bitmap bmp = new Bitmap(path))
+                    image_.Source = BitmapToImageSource(bmp);
             }
             catch
             {
-                image_.Source = BitmapToImageSource(new Bitmap(path+".png"));
+                using (Bitmap bmp = new Bitmap(path+".png"))
+                    image_.Source = BitmapToImageSource(bmp);
             }
             image_.Visibility = Visibility.Visible;
             image_.Stretch = Stretch.Uniform;
@@ -376,6 +378,8 @@ namespace Texture_Impact
                     myStream.Close();
                 }
             }
+            else
+                return;
           string file = SaveFileDialog1.FileName;
             if (!System.IO.Path.HasExtension(file))
             {
@@ -584,6 +588,8 @@ namespace Texture_Impact
                 {
                     path = openFileDialog.FileName;
                 }
+                else
+                    return;
             }
             ImageBrush b = new ImageBrush();
             b.ImageSource = BitmapToImageSource(new Bitmap(path));
@@ -613,7 +619,7 @@ namespace Texture_Impact
                 }
                 e.Handled = true;
             }
-            if (Keyboard.Modifiers == ModifierKeys.Control && e.Key == System.Windows.Input.Key.V)
+            if (Keyboard.Modifiers == ModifierKeys.Control && e.Key == System.Windows.Input.Key.S)
             {
                 SaveProject();
             }
@@ -662,6 +668,7 @@ namespace Texture_Impact
         private void rotate_slider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
             if (images.Count <= edit_index) return;
+            if (images[edit_index].GetType() != typeof(Image)) return;
             RotateTransform rt = (images[edit_index] as Image).LayoutTransform as RotateTransform;
             rt.Angle = rotate_slider.Value;
         }
@@ -682,7 +689,7 @@ namespace Texture_Impact
                 (img_grid.RenderTransform as ScaleTransform).ScaleX += 0.05f;
                 (img_grid.RenderTransform as ScaleTransform).ScaleY += 0.05f;
             }
-            else
+            else if ((img_grid.RenderTransform as ScaleTransform).ScaleX > 0.1)
             {
                 (img_grid.RenderTransform as ScaleTransform).ScaleX -= 0.05f;
                 (img_grid.RenderTransform as ScaleTransform).ScaleY -= 0.05f;
@@ -807,9 +814,9 @@ namespace Texture_Impact
                             lsd.type = LayerType.Fill;
                             lsd.text = item.Header.ToString();
                             string[] parts = lsd.text.Split();
-                            lsd.R = byte.Parse(parts[1]);
-                            lsd.G = byte.Parse(parts[2]);
-                            lsd.B = byte.Parse(parts[3]);
+                            lsd.R = byte.Parse(parts[2]);
+                            lsd.G = byte.Parse(parts[3]);
+                            lsd.B = byte.Parse(parts[4]);
                             lsd.sizeX = ((images[len - i] as Image).RenderTransform as ScaleTransform).ScaleX;
                             lsd.sizeY = ((images[len - i] as Image).RenderTransform as ScaleTransform).ScaleY;
                             lsd.opacity = (images[len - i] as Image).Opacity;
@@ -847,6 +854,7 @@ namespace Texture_Impact
                 files.Add(Path.GetFileName(paths[i]));
             }
             BinaryFormatter bf = new BinaryFormatter();
+            bf.Binder = new ProjectFileBinder();
             using (FileStream fs = new FileStream("projects/" + currentProjectName + "/layers.tip", FileMode.OpenOrCreate))
             {
                 var saveData = (List<LayerSaveData>)bf.Deserialize(fs);
@@ -913,6 +921,7 @@ namespace Texture_Impact
             }
             ProjectInfo pi = new ProjectInfo();
             BinaryFormatter bf = new BinaryFormatter();
+            bf.Binder = new ProjectFileBinder();
             //Чтение
             using (FileStream fs = new FileStream("projects/" + currentProjectName + "/project_info.dat", FileMode.OpenOrCreate))
             {
@@ -967,11 +976,13 @@ namespace Texture_Impact
 
         private void MenuItem_Click_3(object sender, RoutedEventArgs e)
         {
+            if (images.Count <= edit_index) return;
             if (images[edit_index].GetType() != typeof(Image))
                 return;
             BlurMaker bm = new BlurMaker();
             bm.InitializeComponent();
             bm.SetImage((images[edit_index] as Image).Source);
+            bm.Tag = images[edit_index];
             bm.Show();
             bm.Closing += Bm_Closing;
         }
@@ -981,7 +992,7 @@ namespace Texture_Impact
             if (((BlurMaker)sender).success == false)
                 return;
             BlurBitmapEffect eff = ((BlurMaker)sender).eff;
-            (images[edit_index] as Image).BitmapEffect = eff;
+            (((BlurMaker)sender).Tag as Image).BitmapEffect = eff;
         }
 
         private void MenuItem_Click_4(object sender, RoutedEventArgs e)
@@ -1045,6 +1056,7 @@ namespace Texture_Impact
         
         private void SelectColorAndCopyToLayer()
         {
+            if (images.Count <= edit_index) return;
             var path = "projects/" + currentProjectName + "/" + (layers_menu.Items[len - edit_index] as MenuItem).Header.ToString();
             if (!System.IO.File.Exists(path))
             {
@@ -1100,6 +1112,8 @@ namespace Texture_Impact
                     myStream.Close();
                 }
             }
+            else
+                return;
             string file = SaveFileDialog1.FileName;
             if (!System.IO.Path.HasExtension(file))
             {
@@ -1116,6 +1130,7 @@ namespace Texture_Impact
 
         private void MenuItem_Click_6(object sender, RoutedEventArgs e)
         {
+            if (images.Count <= edit_index) return;
             var path = (layers_menu.Items[len - edit_index] as MenuItem).Header.ToString();
             path = "projects/" + currentProjectName + "/" + path;
             if (!System.IO.File.Exists(path))

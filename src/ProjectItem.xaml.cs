@@ -41,7 +41,8 @@ namespace Texture_Impact
         {
             if(File.Exists("projects/" + proj_name.Content.ToString() + "/project_icon.png"))
             {
-                proj_img2.Source = BitmapToImageSource(new Bitmap("projects/" + proj_name.Content.ToString() + "/project_icon.png"));
+                using (Bitmap icon = new Bitmap("projects/" + proj_name.Content.ToString() + "/project_icon.png"))
+                    proj_img2.Source = BitmapToImageSource(icon);
             }
         }
 
@@ -68,9 +69,17 @@ namespace Texture_Impact
             ProjectInfo info = new ProjectInfo();
 
             BinaryFormatter bf = new BinaryFormatter();
-            using (FileStream fs = new FileStream("projects/" + proj_name.Content.ToString() + "/project_info.dat", FileMode.OpenOrCreate))
+            bf.Binder = new ProjectFileBinder();
+            try
             {
-                info = (ProjectInfo)bf.Deserialize(fs);
+                using (FileStream fs = new FileStream("projects/" + proj_name.Content.ToString() + "/project_info.dat", FileMode.Open))
+                {
+                    info = (ProjectInfo)bf.Deserialize(fs);
+                }
+            }
+            catch
+            {
+                return;
             }
 
             MainWindow mw = new MainWindow();

@@ -186,14 +186,23 @@ namespace Texture_Impact
             ProjectInfo info = new ProjectInfo();
 
             BinaryFormatter bf = new BinaryFormatter();
+            bf.Binder = new ProjectFileBinder();
 
             activeItem = sender as ProjectItem;
 
-            using (FileStream fs = new FileStream("projects/" + (sender as ProjectItem).proj_name.Content.ToString() + "/project_info.dat", FileMode.OpenOrCreate))
+            try
             {
-                info = (ProjectInfo)bf.Deserialize(fs);
+                using (FileStream fs = new FileStream("projects/" + (sender as ProjectItem).proj_name.Content.ToString() + "/project_info.dat", FileMode.Open))
+                {
+                    info = (ProjectInfo)bf.Deserialize(fs);
 
                 
+                }
+            }
+            catch
+            {
+                tb.Text = "";
+                return;
             }
             tb.Text = "";
 
@@ -261,6 +270,7 @@ namespace Texture_Impact
 
                     info.width = br.Width;
                     info.height = br.Height;
+                    br.Dispose();
 
                     info.name = System.IO.Path.GetFileNameWithoutExtension(files[0]) + rr;
 
@@ -273,6 +283,7 @@ namespace Texture_Impact
 
                     MainWindow mw = new MainWindow();
                     mw.Show();
+                    player.Stop();
                     mw.InitializeComponent();
                     mw.currentProjectName = info.name;
 
@@ -305,8 +316,8 @@ namespace Texture_Impact
             if (player == null)
                 return;
 
-            player.Stop();
             lastPlayerPos = player.Position;
+            player.Stop();
         }
     }
 }
