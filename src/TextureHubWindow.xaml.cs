@@ -107,14 +107,14 @@ namespace Texture_Impact
         {
 
 
-            string rr = "";
-            int rg = 0;
+            string nameSuffix = "";
+            int suffixNumber = 0;
 
-            while (Directory.Exists("projects/" + project_name_tb.Text + rr))
+            while (Directory.Exists("projects/" + project_name_tb.Text + nameSuffix))
             {
-                rr = rg.ToString();
+                nameSuffix = suffixNumber.ToString();
 
-                rg++;
+                suffixNumber++;
             }
 
             int width, height;
@@ -146,7 +146,7 @@ namespace Texture_Impact
                 height = 1;
             }
 
-            Directory.CreateDirectory("projects/" + project_name_tb.Text + rr);
+            Directory.CreateDirectory("projects/" + project_name_tb.Text + nameSuffix);
 
             // создаем объект BinaryFormatter
             BinaryFormatter formatter = new BinaryFormatter();
@@ -156,9 +156,9 @@ namespace Texture_Impact
             info.width = width;
             info.height = height;
 
-            info.name = project_name_tb.Text + rr;
+            info.name = project_name_tb.Text + nameSuffix;
 
-            using (FileStream fs = new FileStream("projects/" + project_name_tb.Text + rr + "/project_info.dat", FileMode.OpenOrCreate))
+            using (FileStream fs = new FileStream("projects/" + project_name_tb.Text + nameSuffix + "/project_info.dat", FileMode.OpenOrCreate))
             {
                 formatter.Serialize(fs, info);
             }
@@ -249,17 +249,17 @@ namespace Texture_Impact
 
                 if(ext == ".jpg" || ext == ".png" || ext == ".bmp")
                 {
-                    string rr = "";
-                    int rg = 0;
+                    string nameSuffix = "";
+                    int suffixNumber = 0;
 
-                    while (Directory.Exists("projects/" + System.IO.Path.GetFileNameWithoutExtension(files[0]) + rr))
+                    while (Directory.Exists("projects/" + System.IO.Path.GetFileNameWithoutExtension(files[0]) + nameSuffix))
                     {
-                        rr = rg.ToString();
+                        nameSuffix = suffixNumber.ToString();
 
-                        rg++;
+                        suffixNumber++;
                     }
 
-                    Directory.CreateDirectory("projects/" + System.IO.Path.GetFileNameWithoutExtension(files[0]) + rr);
+                    Directory.CreateDirectory("projects/" + System.IO.Path.GetFileNameWithoutExtension(files[0]) + nameSuffix);
 
                     // создаем объект BinaryFormatter
                     BinaryFormatter formatter = new BinaryFormatter();
@@ -272,9 +272,9 @@ namespace Texture_Impact
                     info.height = br.Height;
                     br.Dispose();
 
-                    info.name = System.IO.Path.GetFileNameWithoutExtension(files[0]) + rr;
+                    info.name = System.IO.Path.GetFileNameWithoutExtension(files[0]) + nameSuffix;
 
-                    using (FileStream fs = new FileStream("projects/" + System.IO.Path.GetFileNameWithoutExtension(files[0]) + rr + "/project_info.dat", FileMode.OpenOrCreate))
+                    using (FileStream fs = new FileStream("projects/" + System.IO.Path.GetFileNameWithoutExtension(files[0]) + nameSuffix + "/project_info.dat", FileMode.OpenOrCreate))
                     {
                         formatter.Serialize(fs, info);
                     }
