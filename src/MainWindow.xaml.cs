@@ -42,7 +42,7 @@ namespace Texture_Impact
         DateTime lastClickTime;
         private bool mouseDownedRight;
         ScaleTransform grid_scale;
-        private bool mouseWheelDown = false;
+        private bool ctrlDown = false;
         private bool down_for_color_select;
 
         private void StartHide()
@@ -71,7 +71,7 @@ namespace Texture_Impact
         private List<System.Windows.Input.Key> keys = new List<System.Windows.Input.Key>();
         public string currentProjectName = "project";
         public TimeSpan workTime = new TimeSpan();
-        DateTime inp = DateTime.Now;
+        DateTime openTime = DateTime.Now;
         public MainWindow()
         {
             InitializeComponent();
@@ -728,7 +728,7 @@ namespace Texture_Impact
 
             if(e.Key == System.Windows.Input.Key.LeftCtrl)
             {
-                mouseWheelDown = true;
+                ctrlDown = true;
             }
         }
 
@@ -745,7 +745,7 @@ namespace Texture_Impact
         {
             if (e.Key == System.Windows.Input.Key.LeftCtrl)
             {
-                mouseWheelDown = false;
+                ctrlDown = false;
             }
         }
 
@@ -928,7 +928,7 @@ namespace Texture_Impact
                 pi = (ProjectInfo)bf.Deserialize(fs);
             }
 
-            pi.workTime = workTime + (DateTime.Now-inp);
+            pi.workTime = workTime + (DateTime.Now-openTime);
             pi.lastWork = DateTime.Now;
             //Запись
             using (FileStream fs = new FileStream("projects/" + currentProjectName + "/project_info.dat", FileMode.OpenOrCreate))
