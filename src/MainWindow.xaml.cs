@@ -80,7 +80,7 @@ namespace Texture_Impact
 
             img_grid.RenderTransform = new ScaleTransform(1, 1);
             RenderOptions.SetBitmapScalingMode(img_grid, BitmapScalingMode.NearestNeighbor);
-            SetProjectSize(1250, 900 + 10);
+            SetProjectSize(projectWidth, projectHeight + 10);
             grid_scale = img_grid.RenderTransform as ScaleTransform;
 
             Image image_ = new Image();
